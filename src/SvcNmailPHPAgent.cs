@@ -5,7 +5,6 @@ using System.Text;
 using System.ServiceProcess;
 using System.Collections;
 using System.Timers;
-using SmLibrary.SmAttach;
 
 
 /// <summary>
@@ -75,6 +74,10 @@ namespace NmailPHPAgent
 		protected override void OnStart(string[] args)
 		{
 			_ProgramPath									= System.AppDomain.CurrentDomain.BaseDirectory;
+			if (_ProgramPath.EndsWith("\\") == false)
+			{
+				_ProgramPath								+= @"" + "\\";
+			}
 			// With AutoReset, Elapsed is raised on a thread-pool thread every interval, even while
 			// an earlier tick is still running. A TASK run blocking in ProcessRun therefore
 			// overlaps later ticks.
@@ -198,8 +201,15 @@ namespace NmailPHPAgent
 			_EventLog										= new System.Diagnostics.EventLog();
 			_EventLog.Source								= _ServiceName;
 			_EventLog.Log									= _ServiceName;
-			// When the log is full, the oldest entries are overwritten.
-			_EventLog.ModifyOverflowPolicy(OverflowAction.OverwriteAsNeeded,7);
+			// When the log is full, the oldest entries are overwritten. Mono's event log does not
+			// support this and throws NotSupportedException, which is passed over.
+			try
+			{
+				_EventLog.ModifyOverflowPolicy(OverflowAction.OverwriteAsNeeded,7);
+			}
+			catch (NotSupportedException)
+			{
+			}
 			
 		    DebugMode(_ServiceName + " 서비스를 시작합니다.");
 
@@ -949,10 +959,9 @@ namespace NmailPHPAgent
 		private string GetPID(string processName)
 		{
 			// processName is relative to the program folder: "NmailPHPAgent\mailer" reads
-			// <base>\NmailPHPAgent\mailer.PID, and Windows file names ignore case, so mailer.pid
-			// matches. Returns "" when the file is absent. The file is opened with FileShare.None,
-			// and an IOException from the open is not caught here. This class only reads and
-			// deletes .pid files.
+			// <base>\NmailPHPAgent\mailer.pid, the name every other caller uses. Returns "" when
+			// the file is absent. The file is opened with FileShare.None, and an IOException from
+			// the open is not caught here. This class only reads and deletes .pid files.
 			string strProcessID			= "";
 			string strPIDDir			= this._ProgramPath;
 			if (strPIDDir.EndsWith(@"" + "\\") == false)
@@ -963,7 +972,7 @@ namespace NmailPHPAgent
 			//프로세스명에 PID 파일 확장자명이 없으면 붙임.
 			if (processName.ToUpper().EndsWith(".PID") == false)
 			{
-				processName				+= ".PID";
+				processName				+= ".pid";
 			}
 
 			DebugMode(processName + " 프로세스의 PID 파일 전체 경로: " + strPIDDir + processName);
@@ -1613,7 +1622,7 @@ namespace NmailPHPAgent
 							strLogFile		= strLogFile.Substring(0, nPoint);
 						}
 
-						if (File.Exists(strNmailPHPDir + strLogFile + ".ini") == true)
+						if (File.Exists(strNmailPHPDir + "\\" + strLogFile + ".ini") == true)
 						{
 							using (FileStream fstream = new FileStream(strNmailPHPDir + "\\" + strLogFile + ".ini", FileMode.Open,FileAccess.Read, FileShare.None))
 							using (StreamReader str = new StreamReader(fstream))
@@ -1626,7 +1635,7 @@ namespace NmailPHPAgent
 										while (strReadLine != null)
 										{
 											strReadLine	= str.ReadLine();												
-											if (strReadLine.ToUpper().Equals("ENCODINGTYPE"))
+											if (strReadLine != null && strReadLine.Split('=')[0].ToUpper().Equals("ENCODINGTYPE"))
 											{
 												nPoint	= strReadLine.LastIndexOf("=");
 												if (nPoint > 0)
