@@ -8,17 +8,27 @@ namespace NmailPHPAgent.Tests
 	// side by side.
 	public class HourlyTaskTests
 	{
-		[Fact]
-		public void HourlyTaskRunsOnceAtItsMinuteAndMovesTwoHoursOn()
+		/// <summary>
+		/// Starts a TASK job whose keys name the coming minute, waits until that minute is over,
+		/// and checks that the script ran exactly once, in that minute.
+		/// </summary>
+		internal static DateTime RunsOnceAtComingMinute(Agent agent, string name, Func<DateTime, string> keys)
 		{
-			using var agent = new Agent();
 			var at = Agent.ComingMinute();
-			agent.Job("hourly", "TASK", $"file_put_contents('{agent.Root}/runs', date('H:i') . \"\\n\", FILE_APPEND);\necho \"hourly output\\n\";",
-				$"NmailAppHourlyInterval=2\nNmailAppHourlyStart={at.Minute}\n");
+			agent.Job(name, "TASK", $"file_put_contents('{agent.Root}/runs', date('H:i') . \"\\n\", FILE_APPEND);\necho \"{name} output\\n\";", keys(at));
 			agent.Start();
 			Agent.SleepUntil(at.AddSeconds(62));
 
 			Assert.Equal(at.ToString("HH:mm") + "\n", File.ReadAllText(agent.Root + "/runs"));
+			return at;
+		}
+
+		[Fact]
+		public void HourlyTaskRunsOnceAtItsMinuteAndMovesTwoHoursOn()
+		{
+			using var agent = new Agent();
+			var at = RunsOnceAtComingMinute(agent, "hourly", t => $"NmailAppHourlyInterval=2\nNmailAppHourlyStart={t.Minute}\n");
+
 			Assert.Contains("hourly output", File.ReadAllText($"{agent.Root}/webLogs/hourly-{at:yyyyMMdd}.txt"));
 			Assert.Contains("계산된 실행 시간: " + at.AddHours(2).ToString("yyyy-MM-dd HH:mm"), agent.DebugLog);
 		}
@@ -30,13 +40,8 @@ namespace NmailPHPAgent.Tests
 		public void DailyTaskRunsOnceAtItsTime()
 		{
 			using var agent = new Agent(debug: false);
-			var at = Agent.ComingMinute();
-			agent.Job("daily", "TASK", $"file_put_contents('{agent.Root}/runs', date('H:i') . \"\\n\", FILE_APPEND);",
-				$"NmailAppDailyInterval=1\nNmailAppDailyStart={at:HH:mm}\n");
-			agent.Start();
-			Agent.SleepUntil(at.AddSeconds(62));
+			var at = HourlyTaskTests.RunsOnceAtComingMinute(agent, "daily", t => $"NmailAppDailyInterval=1\nNmailAppDailyStart={t:HH:mm}\n");
 
-			Assert.Equal(at.ToString("HH:mm") + "\n", File.ReadAllText(agent.Root + "/runs"));
 			Assert.False(File.Exists(agent.Root + "/NmailPHPAgent-" + at.ToString("yyyyMMdd") + ".log"));
 		}
 	}
