@@ -21,6 +21,9 @@ namespace NmailPHPAgent.Tests
 		public string App => Path.Combine(Root, "app") + "/";
 		string Lock => Path.Combine(Root, "lock");
 
+		/// <summary>The debug log line that every timer tick writes first.</summary>
+		public const string Tick = "서비스에 등록된 서비스 갯수";
+
 		public Agent(bool debug = true, bool jobFolder = true)
 		{
 			string exe = typeof(Agent).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "AgentExe").Value;
@@ -55,7 +58,6 @@ namespace NmailPHPAgent.Tests
 		}
 
 		public string DebugLog => Read(Root, "NmailPHPAgent-*.log");
-		public string EventLog => Read(Path.Combine(Root, "ev"), "*.log");
 
 		/// <summary>Whether an event log entry of this type (1 error, 2 warning, 4 information) holds text.</summary>
 		public bool HasEntry(int type, string text) =>

@@ -10,8 +10,6 @@ namespace NmailPHPAgent.Tests
 {
 	public class ServiceJobTests
 	{
-		const string Tick = "서비스에 등록된 서비스 갯수";
-
 		// Follows the worker protocol: pid file, .status kept fresh, ends when it finds .shutdown.
 		static Agent Worker(string phpcli = null)
 		{
@@ -75,9 +73,9 @@ namespace NmailPHPAgent.Tests
 			Assert.True(Agent.WaitFor(() => agent.DebugLog.Contains("에러가 발생해서 서비스를 종료합니다."), 20));
 			Assert.True(agent.HasEntry(1, "PHP 실행파일이 존재하지 않아 서비스를 종료합니다."));
 
-			int ticks = agent.DebugLog.Split(Tick).Length;
+			int ticks = agent.DebugLog.Split(Agent.Tick).Length;
 			Thread.Sleep(6000);
-			Assert.Equal(ticks, agent.DebugLog.Split(Tick).Length);
+			Assert.Equal(ticks, agent.DebugLog.Split(Agent.Tick).Length);
 			Assert.False(File.Exists(agent.Jobs + "/worker.pid"));
 		}
 	}

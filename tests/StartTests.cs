@@ -6,7 +6,6 @@ namespace NmailPHPAgent.Tests
 	public class StartTests
 	{
 		const string Registered = " 프로세스를 NmailPHP Agent 서비스 작업에 등록합니다.";
-		const string Tick = "서비스에 등록된 서비스 갯수";
 
 		[Fact]
 		public void StartRegistersEveryJobIni()
@@ -16,7 +15,7 @@ namespace NmailPHPAgent.Tests
 			agent.Job("daily", "TASK", "", "NmailAppDailyInterval=1\nNmailAppDailyStart=03:00\n");
 			agent.Start();
 
-			Assert.True(Agent.WaitFor(() => agent.DebugLog.Contains(Tick), 20));
+			Assert.True(Agent.WaitFor(() => agent.DebugLog.Contains(Agent.Tick), 20));
 			Assert.True(agent.HasEntry(4, "NmailPHP Agent 서비스가 시작되었습니다."));
 			Assert.Contains("hourly" + Registered, agent.DebugLog);
 			Assert.Contains("daily" + Registered, agent.DebugLog);
@@ -30,7 +29,7 @@ namespace NmailPHPAgent.Tests
 			System.IO.File.WriteAllText(agent.Jobs + "/other.ini", "[Other]\nNmailAppType=TASK\n");
 			agent.Start();
 
-			Assert.True(Agent.WaitFor(() => agent.DebugLog.Contains(Tick), 20));
+			Assert.True(Agent.WaitFor(() => agent.DebugLog.Contains(Agent.Tick), 20));
 			Assert.True(agent.HasEntry(2, "other.ini 파일을 NmailPHPAgent 환경설정 파일이 아닙니다."));
 			Assert.Contains("good" + Registered, agent.DebugLog);
 			Assert.DoesNotContain("other" + Registered, agent.DebugLog);
@@ -45,7 +44,7 @@ namespace NmailPHPAgent.Tests
 			Assert.True(Agent.WaitFor(() => agent.DebugLog.Contains("서비스 초기화에 실패했습니다."), 20));
 			Assert.True(agent.HasEntry(1, "NmailPHPAgent 경로를 찾을 수 없습니다."));
 			Thread.Sleep(6000);
-			Assert.DoesNotContain(Tick, agent.DebugLog);
+			Assert.DoesNotContain(Agent.Tick, agent.DebugLog);
 		}
 	}
 }
