@@ -534,7 +534,7 @@ namespace NmailPHPAgent
 									string strShutDownFile		= na.Process_Name + ".shutdown";
 
 									//환경설정 값이 있는지 확인
-									if (na.PHP_Client.Trim().Length < 0 || na.PHP_Parameters.Trim().Length < 0 || na.Nmail_Base_Directory.Trim().Length < 0 || na.Nmail_App_Directory.Trim().Length < 0 || na.Nmail_App_Parameters.Trim().Length < 0 || na.Nmail_Service_Type.Trim().Length < 0)
+									if (na.PHP_Client.Trim().Length <= 0 || na.PHP_Parameters.Trim().Length <= 0 || na.Nmail_Base_Directory.Trim().Length <= 0 || na.Nmail_App_Directory.Trim().Length <= 0 || na.Nmail_App_Parameters.Trim().Length <= 0 || na.Nmail_Service_Type.Trim().Length <= 0)
 									{
 										DebugMode(na.Process_Name + " 프로세스 환경설정 값이 제대로 입력되지 않았습니다.");
 										DebugMode("------------------------------------------------------------------------------------------------------------------------------");

@@ -78,6 +78,23 @@ namespace NmailPHPAgent.Tests
 			Assert.Equal(ticks, agent.DebugLog.Split(Agent.Tick).Length);
 			Assert.False(File.Exists(agent.Jobs + "/worker.pid"));
 		}
+
+		[Fact]
+		public void EmptyKeyStopsTheServiceAtStartAndLaunchesNothing()
+		{
+			using var agent = Worker();
+			agent.Job("empty", "SERVICE", "");
+			string ini = agent.Jobs + "/empty.ini";
+			File.WriteAllText(ini, File.ReadAllText(ini).Replace("NmailAppParameters=empty.php", "NmailAppParameters="));
+			agent.Start();
+			Assert.True(Agent.WaitFor(() => agent.DebugLog.Contains("empty 프로세스 환경설정 값이 제대로 입력되지 않았습니다."), 20));
+
+			Thread.Sleep(6000);
+			Assert.DoesNotContain(Agent.Tick, agent.DebugLog);
+			Assert.Empty(agent.Workers("worker"));
+			Assert.False(File.Exists(agent.Jobs + "/worker.pid"));
+			Assert.False(File.Exists(agent.Root + "/webLogs/NmailPHP Agent.txt"));
+		}
 	}
 
 	public class StallTests
