@@ -695,6 +695,12 @@ namespace NmailPHPAgent
 				_ErrMsg	= "NmailPHPAgent 경로를 찾을 수 없습니다.\r\n경로: " + strNmailAgentDir;
 				DebugMode(_ErrMsg);
 			}
+			// A file that is not a job only gets its warning once a job is registered, so OnStop
+			// still shuts the SERVICE jobs down.
+			if (isCompleteInitialize == true)
+			{
+				_ErrMsg					= "";
+			}
 			return isCompleteInitialize;
 		}
 
@@ -1103,9 +1109,9 @@ namespace NmailPHPAgent
 							{
 								// Stall handling spans several ticks. At count 0 this writes
 								// <name>.shutdown and moves to 1. While that file exists, each
-								// tick adds 1. At 20 the job is killed (pid known) or relaunched
-								// (no pid), and the count returns to 0. If the job removes the
-								// file, the count stays where it is.
+								// tick adds 1. At 20 the job is killed (still running) or
+								// relaunched (not running), and the count returns to 0. If the
+								// job removes the file, the count stays where it is.
 								if (na.Execute_Count == 0)
 								{
 									//재기동 명령어 생성
@@ -1121,11 +1127,9 @@ namespace NmailPHPAgent
 								else if (na.Execute_Count >= 20)
 								{
 									
-									// Process_ID keeps the last pid read from a .pid file even
-									// after that file is gone, because the loop only overwrites it
-									// with non-empty content. The relaunch branch below is
-									// therefore reached only for a job whose pid was never known.
-									if (na.Process_ID.Trim().Length > 0)
+									// A job killed here is relaunched 20 checks later, when its
+									// pid no longer belongs to a running PHP process.
+									if (isRunProcess == true)
 									{
 										try
 										{
@@ -1186,7 +1190,7 @@ namespace NmailPHPAgent
 											// _ErrMsg is set first so OnStop takes its error
 											// branch: it stops the timer and leaves job processes
 											// running.
-											OnStop();
+											this.Stop();
 										}
 									}
 									//초기화
@@ -1263,9 +1267,9 @@ namespace NmailPHPAgent
 						else
 						{
 							//PID 파일이 있으면 삭제
-							if (File.Exists(strExecuteProgram + na.Process_Name + ".pid") == true)
+							if (File.Exists(strNmailPHPDir + na.Process_Name + ".pid") == true)
 							{
-								File.Delete(strExecuteProgram + na.Process_Name + ".pid");
+								File.Delete(strNmailPHPDir + na.Process_Name + ".pid");
 								DebugMode(na.Process_Name + " 프로세스의 PID 파일을 삭제합니다.");
 							}
 							// Without a .status file the job is launched on every tick, with no
@@ -1513,6 +1517,9 @@ namespace NmailPHPAgent
 				else if (nmailAgent.Nmail_Service_Type.ToUpper() == "TASK")
 				{					
 					httpDNSProxy.Start();
+					// Standard error is read and dropped in the background, so a task that
+					// writes much to it does not block on a full pipe.
+					httpDNSProxy.BeginErrorReadLine();
 					// Set right after Start, before any output is read, so ticks that overlap this
 					// run already see it as executed.
 					nmailAgent.Process_Executed					= true;
@@ -1605,13 +1612,12 @@ namespace NmailPHPAgent
 						//파일의 크기만 큼 바이트 배열을 선언하고 데이터를 읽어들인 후 PID 파일의 내용을 문자열로 반환함.
 						byte[] buffer		= new byte[fstream.Length];
 						fstream.Read(buffer, 0, buffer.Length);
-						// Decoded with euc-kr and compared to the sender's pid exactly. A pid file
-						// with a trailing newline or spaces never matches, and that output line
-						// goes to <ServiceName>-yyyyMMdd.txt.
+						// Decoded with euc-kr and compared to the sender's pid without surrounding
+						// white space, so a pid file with a trailing newline matches too.
 						strPID				= Enc.GetString(buffer);
 					}
 					//프로세스 ID가 PID 파일과 일치할 경우 프로세스명을 캡쳐
-					if (nProcessID == strPID)
+					if (nProcessID == strPID.Trim())
 					{
 						strLogFile			= fInfo.Name;
 						isExistProcess		= true;
@@ -1674,7 +1680,16 @@ namespace NmailPHPAgent
 					}
 				}
 				
-				strLogFile					= this._LogPath + @"" + "\\" + strLogFile + "-" + DateTime.Now.ToString("yyyyMMdd") + ".txt";
+				// _LogPath holds the last job's folder, so the job's own folder is looked up.
+				string strLogPath			= this._LogPath;
+				foreach (NmailAgent na in _NmailAgentCollection)
+				{
+					if (na.Process_Name == strLogFile)
+					{
+						strLogPath			= na.Nmail_Base_Directory + @"" + "\\weblogs";
+					}
+				}
+				strLogFile					= strLogPath + @"" + "\\" + strLogFile + "-" + DateTime.Now.ToString("yyyyMMdd") + ".txt";
 			}
 			catch(Exception ex)
 			{

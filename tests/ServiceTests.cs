@@ -55,6 +55,7 @@ namespace NmailPHPAgent.Tests
 		public void StoppingTheServiceShutsTheWorkerDown()
 		{
 			using var agent = Worker();
+			File.WriteAllText(agent.Jobs + "/desktop.ini", "[.ShellClassInfo]\n");
 			agent.Start();
 			Assert.True(Agent.WaitFor(() => agent.DebugLog.Contains("worker 프로세스(" + agent.Workers("worker").FirstOrDefault() + ")가 실행중입니다."), 20));
 
@@ -100,7 +101,7 @@ namespace NmailPHPAgent.Tests
 	public class StallTests
 	{
 		[Fact]
-		public void StalledWorkerIsAskedToShutDownThenKilled()
+		public void StalledWorkerIsAskedToShutDownThenKilledThenRelaunched()
 		{
 			using var agent = new Agent();
 			agent.Job("stalled", "SERVICE", $"$d = '{agent.Jobs}/stalled';\nfile_put_contents(\"$d.pid\", getmypid());\n"
@@ -113,6 +114,8 @@ namespace NmailPHPAgent.Tests
 			Assert.True(agent.HasEntry(2, "stalled 프로세스가 작동하지 않아 종료 작업을 진행합니다."));
 			Assert.True(agent.HasEntry(4, "stalled 프로세스 종료 작업을 진행한 95 초 동안 19 회 종료 작업이 대기하였습니다."));
 			Assert.True(agent.HasEntry(2, "stalled 프로세스을 강제 종료하였습니다."));
+
+			Assert.True(Agent.WaitFor(() => agent.Workers("stalled").Length == 1, 120));
 		}
 	}
 }

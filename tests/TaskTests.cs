@@ -10,12 +10,13 @@ namespace NmailPHPAgent.Tests
 	{
 		/// <summary>
 		/// Starts a TASK job whose keys name the coming minute, waits until that minute is over,
-		/// and checks that the script ran exactly once, in that minute.
+		/// and checks that the script ran exactly once, in that minute. The script first fills its
+		/// stderr pipe, which the service must drain for the run to go on.
 		/// </summary>
 		internal static DateTime RunsOnceAtComingMinute(Agent agent, string name, Func<DateTime, string> keys)
 		{
 			var at = Agent.ComingMinute();
-			agent.Job(name, "TASK", $"file_put_contents('{agent.Root}/runs', date('H:i') . \"\\n\", FILE_APPEND);\necho \"{name} output\\n\";", keys(at));
+			agent.Job(name, "TASK", $"fwrite(STDERR, str_repeat('e', 1 << 20));\nfile_put_contents('{agent.Root}/runs', date('H:i') . \"\\n\", FILE_APPEND);\necho \"{name} output\\n\";", keys(at));
 			agent.Start();
 			Agent.SleepUntil(at.AddSeconds(62));
 
