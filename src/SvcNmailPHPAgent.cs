@@ -1503,36 +1503,36 @@ namespace NmailPHPAgent
 				psInfo.StandardErrorEncoding					= Enc;
 				psInfo.StandardOutputEncoding					= Enc;
 
-				Process httpDNSProxy							= new Process();
-				httpDNSProxy.StartInfo							= psInfo;
+				Process PHPProcess								= new Process();
+				PHPProcess.StartInfo							= psInfo;
 
 				if (nmailAgent.Nmail_Service_Type.ToUpper() == "SERVICE")
 				{
-					httpDNSProxy.OutputDataReceived					+= new DataReceivedEventHandler(CapturingOutput);
-					httpDNSProxy.ErrorDataReceived					+= new DataReceivedEventHandler(CapturingError);						
-					httpDNSProxy.Start();
-					httpDNSProxy.BeginOutputReadLine();
-					httpDNSProxy.BeginErrorReadLine();
+					PHPProcess.OutputDataReceived					+= new DataReceivedEventHandler(CapturingOutput);
+					PHPProcess.ErrorDataReceived					+= new DataReceivedEventHandler(CapturingError);						
+					PHPProcess.Start();
+					PHPProcess.BeginOutputReadLine();
+					PHPProcess.BeginErrorReadLine();
 				}
 				else if (nmailAgent.Nmail_Service_Type.ToUpper() == "TASK")
 				{					
-					httpDNSProxy.Start();
+					PHPProcess.Start();
 					// Standard error is read and dropped in the background, so a task that
 					// writes much to it does not block on a full pipe.
-					httpDNSProxy.BeginErrorReadLine();
+					PHPProcess.BeginErrorReadLine();
 					// Set right after Start, before any output is read, so ticks that overlap this
 					// run already see it as executed.
 					nmailAgent.Process_Executed					= true;
 					
 					StreamReader Results;
 					string CaptureOut;
-					DateTime ei									= httpDNSProxy.StartTime;
+					DateTime dtStart							= PHPProcess.StartTime;
 
-					DebugMode(ei.ToString("yyyy-MM-dd HH:mm:ss") + " " + strCheckedProcess + " 프로세스 실행" );
+					DebugMode(dtStart.ToString("yyyy-MM-dd HH:mm:ss") + " " + strCheckedProcess + " 프로세스 실행" );
 
 					// Standard output is drained until it closes, and exit is then awaited in 1 s
 					// steps, so the output pipe is not left to fill while the task runs.
-					Results										= httpDNSProxy.StandardOutput;
+					Results										= PHPProcess.StandardOutput;
 					DebugMode("프로세스 출력값 설정");
 					do
 					{
@@ -1542,15 +1542,15 @@ namespace NmailPHPAgent
 							retValue							= retValue + CaptureOut + "\r\n";
 							CaptureOut							= Results.ReadLine();
 						}
-						httpDNSProxy.WaitForExit(1000);
-						DebugMode("프로세스 종료코드: " + httpDNSProxy.ExitCode.ToString());
-						DebugMode("프로세스 종료확인: " + httpDNSProxy.HasExited);
+						PHPProcess.WaitForExit(1000);
+						DebugMode("프로세스 종료코드: " + PHPProcess.ExitCode.ToString());
+						DebugMode("프로세스 종료확인: " + PHPProcess.HasExited);
 					}
-					while (httpDNSProxy.HasExited == false);
+					while (PHPProcess.HasExited == false);
 					DebugMode(retValue);
 
 
-					DebugMode(httpDNSProxy.ExitTime.ToString("yyyy-MM-dd HH:mm:ss") + " " + strCheckedProcess + " 프로세스 실행 종료 (종료코드: " + httpDNSProxy.ExitCode.ToString() + ")" );
+					DebugMode(PHPProcess.ExitTime.ToString("yyyy-MM-dd HH:mm:ss") + " " + strCheckedProcess + " 프로세스 실행 종료 (종료코드: " + PHPProcess.ExitCode.ToString() + ")" );
 					// The whole output of a run is appended in one write to
 					// <base>\webLogs\<name>-yyyyMMdd.txt, dated by the tick that started it.
 					// FileMode.Append does not create the folder, so a missing webLogs folder
@@ -1580,7 +1580,7 @@ namespace NmailPHPAgent
 		private void CapturingOutput(object sender, DataReceivedEventArgs e)
 		{
 			//프로세스 ID
-			string nProcessID				= "";
+			string strProcessID				= "";
 			//로그 파일명
 			string strLogFile				= "";
 			//NmailPHPAgent 폴더
@@ -1597,7 +1597,7 @@ namespace NmailPHPAgent
 				// found by scanning every *.pid file in the NmailPHPAgent folder for the sender's
 				// pid, and the scan repeats for every line.
 				Process TmpProc				= (Process)sender;
-				nProcessID					= TmpProc.Id.ToString();
+				strProcessID				= TmpProc.Id.ToString();
 
 				//프로세스 PID로 파일을 검색하여 프로세스 명을 일치여부에 따라 로그 파일명을 설정함.
 				DirectoryInfo dirInfo		= new DirectoryInfo(strNmailPHPDir);
@@ -1617,7 +1617,7 @@ namespace NmailPHPAgent
 						strPID				= Enc.GetString(buffer);
 					}
 					//프로세스 ID가 PID 파일과 일치할 경우 프로세스명을 캡쳐
-					if (nProcessID == strPID.Trim())
+					if (strProcessID == strPID.Trim())
 					{
 						strLogFile			= fInfo.Name;
 						isExistProcess		= true;
