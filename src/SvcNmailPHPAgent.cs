@@ -897,11 +897,11 @@ namespace NmailPHPAgent
 			{
 				if (_DEBUG == false)	//디버그 모드가 아니거나 이벤트 로그 시간이 입력되었을 때
 				{
-					dt						= dt.AddMinutes((double)interval);
+					dt						= dt.AddMinutes(interval);
 				}
 				else if (_DEBUG == true && startMinute.Trim().Length > 0)
 				{
-					dt						= dt.AddMinutes((double)interval);
+					dt						= dt.AddMinutes(interval);
 				}
 				startDay					= dt.Day.ToString("00");
 				startHour					= dt.Hour.ToString("00");
@@ -911,11 +911,11 @@ namespace NmailPHPAgent
 			{
 				if (_DEBUG == false)	//디버그 모드가 아니거나 이벤트 로그 시간이 입력되었을 때
 				{
-					dt						= dt.AddHours((double)interval);
+					dt						= dt.AddHours(interval);
 				}
 				else if (_DEBUG == true && startMinute.Trim().Length > 0)
 				{
-					dt						= dt.AddHours((double)interval);
+					dt						= dt.AddHours(interval);
 				}
 				startDay					= dt.Day.ToString("00");
 				startHour					= dt.Hour.ToString("00");
@@ -928,11 +928,11 @@ namespace NmailPHPAgent
 			{
 				if (_DEBUG == false)	//디버그 모드가 아니거나 이벤트 로그 시간이 입력되었을 때
 				{
-					dt						= dt.AddDays((double)interval);
+					dt						= dt.AddDays(interval);
 				}
 				else if (_DEBUG == true && startDay.Trim().Length > 0)
 				{
-					dt						= dt.AddDays((double)interval);
+					dt						= dt.AddDays(interval);
 				}
 				startDay					= dt.Day.ToString("00");
 			}		
