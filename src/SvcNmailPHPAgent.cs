@@ -32,7 +32,6 @@ namespace NmailPHPAgent
 		private string _ProgramPath										= "";
 		private string _ServiceName										= "";
 		private string _LogPath											= "";
-		private string _ProcessName										= "";
 		private NmailAgentCollection _NmailAgentCollection		= null;
 		private bool _DEBUG												= false;
 		/// <summary>
@@ -180,7 +179,7 @@ namespace NmailPHPAgent
 					{
 						_ENCODING									= Encoding.GetEncoding(strEncoding);
 					}
-					catch (Exception es)
+					catch
 					{
 						_ENCODING = Encoding.GetEncoding("euc-kr");
 					}
@@ -557,11 +556,11 @@ namespace NmailPHPAgent
 											// int.Parse throws on non-numeric content, and
 											// GetProcessById throws when no process has that id.
 											// Both are treated as not running.
-											Process Pro			= System.Diagnostics.Process.GetProcessById(int.Parse(strProcessID));	
+											System.Diagnostics.Process.GetProcessById(int.Parse(strProcessID));	
 											//프로세스가 있으면
 											DebugMode(na.Process_Name + " 프로세스(" + strProcessID + ")가 실행되고 있습니다.");
 										}
-										catch (Exception pex)
+										catch
 										{
 											//프로세서가 없으면
 											//PID 파일의 존재 여부를 확인해서 기존 파일이 있으면 삭제함.(서비스 시작 후에 PID 파일을 검사해서 재실행함.)
@@ -606,7 +605,6 @@ namespace NmailPHPAgent
 									if (na.Next_Execute_Time.Trim() == "")
 									{
 										//다음 실행 시간 설정
-										DateTime ToDate				= DateTime.Now;
 										// Hourly is checked before daily, so a file with both
 										// intervals above zero runs hourly; the timer loop uses
 										// the same order. A TASK with neither above zero gets no
@@ -1670,7 +1668,7 @@ namespace NmailPHPAgent
 									Enc					= Encoding.GetEncoding(strEncoding);
 								}
 							}
-							catch (Exception es)
+							catch
 							{
 								//문자열이 잘못 된 경우에는 기본 설정을 유지.
 							}
